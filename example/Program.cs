@@ -8,7 +8,7 @@ var model = new GameObject("mdlHAND");
 model.AddComponent<ModelSkinController>().skins = new[] { ScriptableObject.CreateInstance<SkinDef>() };
 foreach (string part in new[] { "HAND", "Hammer", "Saw", "Hook", "Drone" })
 {
-	new GameObject(part).AddComponent<Renderer>().gameObject.transform.SetParent(model.transform);
+	new GameObject(part).AddComponent<MeshRenderer>().gameObject.transform.SetParent(model.transform);
 }
 var body = new GameObject("HANDOverclockedBody");
 body.AddComponent<ModelLocator>().modelTransform = model.transform;

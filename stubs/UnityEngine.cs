@@ -27,6 +27,7 @@ namespace UnityEngine
 
 	public class MonoBehaviour : Component { }
 	public class Renderer : Component { }
+	public class MeshRenderer : Renderer { }
 	public class Shader : Object { }
 	public class Material : Object
 	{
@@ -66,7 +67,6 @@ namespace UnityEngine
 			.Concat(transform.children.SelectMany(child => child.gameObject.GetComponentsInChildren<T>(includeInactive))).ToArray();
 	}
 
-	// Holds the asset paths listed in the bundle
 	public class AssetBundle
 	{
 		private readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();

@@ -18,7 +18,7 @@ public class DralaVanPluginTests
 		}
 		for (int i = 0; i < rendererCount; i++)
 		{
-			new GameObject("Renderer" + i).AddComponent<Renderer>().gameObject.transform.SetParent(model.transform);
+			new GameObject("Renderer" + i).AddComponent<MeshRenderer>().gameObject.transform.SetParent(model.transform);
 		}
 		var body = new GameObject(bodyName);
 		body.AddComponent<ModelLocator>().modelTransform = model.transform;
