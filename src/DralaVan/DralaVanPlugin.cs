@@ -26,8 +26,7 @@ namespace DralaVan
 			Instance = this;
 
             // Load embedded assetbundle
-            var executingAssembly = Assembly.GetExecutingAssembly();
-            using (Stream stream = executingAssembly.GetManifestResourceStream($"{nameof(DralaVan)}.garbenexdralavan")) {
+            using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream($"{nameof(DralaVan)}.garbenexdralavan")) {
 				assetBundle = AssetBundle.LoadFromStream(stream);
 			}
 
