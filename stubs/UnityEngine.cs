@@ -26,7 +26,7 @@ namespace UnityEngine
 	}
 
 	public class MonoBehaviour : Component { }
-	public class Renderer : Component { }
+	public abstract class Renderer : Component { }
 	public class MeshRenderer : Renderer { }
 	public class Shader : Object { }
 	public class Material : Object
