@@ -67,6 +67,7 @@ namespace UnityEngine
 			.Concat(transform.children.SelectMany(child => child.gameObject.GetComponentsInChildren<T>(includeInactive))).ToArray();
 	}
 
+	// Holds the asset paths listed in the bundle
 	public class AssetBundle
 	{
 		private readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
